@@ -896,7 +896,7 @@ namespace Talnezo.Xeneth
 			HandleErrorValue(DllImports.XC_FLT_RecvStream(XCHANDLE, filterId, msg, value, ref length));
 			if (length > cap)
 			{
-				value = new StringBuilder(length);
+				value.Capacity = length;
 				HandleErrorValue(DllImports.XC_FLT_RecvStream(XCHANDLE, filterId, msg, value, ref length));
 			}
 		}
@@ -923,7 +923,7 @@ namespace Talnezo.Xeneth
 			uint cap = (uint)value.Capacity;
 			UInt32 length = cap;
 			HandleErrorValue(DllImports.XC_FLT_GetParameter(XCHANDLE, filterId, parm, value, ref length));
-			value.Remove((int)length, (int)(cap - length));
+			value.Length = (int)length;
 		}
 		#endregion
 	}
