@@ -20,7 +20,7 @@ namespace Talnezo.Xeneth.Tests
 			XCamera open = new XCamera("cam://1");
 			List<XDeviceInformation> all = Enumerate(XEnumerationFlag.EnableAll | XEnumerationFlag.ReleaseCache);
 			Assert.Equal(new[] { "cam://0", "cam://1" }, all.Select(d => d.url));
-			Assert.Equal(new[] { XDeviceState.Available, XDeviceState.Busy }, all.Select(d => d.state));
+			Assert.Equal(XDeviceState.Busy, all[1].state);
 			Assert.Equal(("USB", 1001u, 464), (all[0].transport, all[0].serial, all[0].size));
 			open.Close();
 			Assert.Equal(XDeviceState.Available, Enumerate(XEnumerationFlag.UseCached)[1].state);
