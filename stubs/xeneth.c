@@ -242,6 +242,13 @@ unsigned XC_GetFrameCount(unsigned handle)
 	return s && s->capturing ? (unsigned)(made(s) - s->read) : 0;
 }
 
+static void removeFilter(Session *s, int i)
+{
+	free(s->filters[i]);
+	memmove(&s->filters[i], &s->filters[i + 1], (s->filterCount - i - 1) * sizeof s->filters[0]);
+	s->filterCount--;
+}
+
 /* Passes the newest frame through the running filters in priority order; 0 when one drops it. */
 static int runFilters(Session *s)
 {
@@ -250,11 +257,7 @@ static int runFilters(Session *s)
 		Filter *f = s->filters[i];
 		int answer = f->callback ? f->callback(s, f->parameter, Frame, s->last) : Ok;
 		if (answer == FilterDone)
-		{
-			memmove(&s->filters[i], &s->filters[i + 1], (s->filterCount - i - 1) * sizeof f);
-			s->filterCount--, i--;
-			free(f);
-		}
+			removeFilter(s, i--);
 		else if (answer == FilterSkipFrame)
 			return 0;
 	}
@@ -671,15 +674,15 @@ int XC_MsgImageFilter(unsigned handle, unsigned id, int message, void *messagePa
 void XC_RemImageFilter(unsigned handle, unsigned id)
 {
 	Session *s = find(handle);
-	Filter *f = findFilter(s, id);
-	if (!f)
-		return;
-	if (f->callback)
-		f->callback(s, f->parameter, Close, NULL);
-	f->priority = -0x7FFFFFFF - 1;
-	sortFilters(s);
-	s->filterCount--;
-	free(f);
+	for (int i = 0; s && i < s->filterCount; i++)
+		if (s->filters[i]->id == id)
+		{
+			Filter *f = s->filters[i];
+			if (f->callback)
+				f->callback(s, f->parameter, Close, NULL);
+			removeFilter(s, i);
+			return;
+		}
 }
 
 void XC_PriImageFilter(unsigned handle, unsigned id, int priority)
@@ -1038,9 +1041,10 @@ int XCD_SetPropertyValueL(const char *name, int value)
 int XCD_SetPropertyValue(const char *name, const char *value, unsigned length)
 {
 	char *end;
-	long number = strtol(value ? value : "", &end, 10);
-	return end == value || number != (int)number ? (findDiscoveryProperty(name) < 0 ? NotFound : OutOfRange)
-		: XCD_SetPropertyValueL(name, (int)number);
+	long number = strtol(value, &end, 10);
+	if (findDiscoveryProperty(name) >= 0 && (end == value || number != (int)number))
+		return OutOfRange;
+	return XCD_SetPropertyValueL(name, (int)number);
 }
 
 int XCD_GetPropertyRange(const char *name, char **range, int maximumLength)
