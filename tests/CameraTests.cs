@@ -100,8 +100,9 @@ namespace Talnezo.Xeneth.Tests
 			Assert.Equal(8 * 5 + 4 * 3 + n, native[3 * w + 5]);
 			Assert.Equal(8 * 319 + 4 * 255 + n, native[native.Length - 1]);
 			Assert.Equal(0u, camera.FrameCount);
+			var watch = System.Diagnostics.Stopwatch.StartNew();
 			System.Threading.Thread.Sleep(100);
-			Assert.InRange(camera.FrameCount, 3u, 6u);
+			Assert.InRange(camera.FrameCount, 4u, (uint)(watch.Elapsed.TotalSeconds * 50) + 2);
 
 			uint pixels = camera.Width * camera.Height, x = 3 * w + 5;
 			ushort[] gray16 = new ushort[pixels];
@@ -137,6 +138,7 @@ namespace Talnezo.Xeneth.Tests
 		public void GetFrameChecksSizeAndAvailability()
 		{
 			XCamera camera = new XCamera("cam://0");
+			camera.SetPropertyValueL("FrameRate", 5, "");
 			ushort[] frame = new ushort[camera.FrameSize / 2];
 			XenethException noFrame = Assert.Throws<XenethException>(() =>
 				camera.GetFrame(FrameType.Native, XGetFrameFlags.Blocking, frame, camera.FrameSize));

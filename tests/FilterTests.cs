@@ -20,12 +20,14 @@ namespace Talnezo.Xeneth.Tests
 			public readonly List<XFilterMessage> Messages = new List<XFilterMessage>();
 			public readonly XImageFilter Callback;
 			public XErrorCodes Answer = XErrorCodes.Ok;
+			public IntPtr Camera;
 
 			public PixelFilter(short value)
 			{
 				Callback = (camera, parameter, message, messageParameter) =>
 				{
 					Messages.Add(message);
+					Camera = camera;
 					if (message == XFilterMessage.Frame)
 						Marshal.WriteInt16(messageParameter, value);
 					return message == XFilterMessage.User ? (XErrorCodes)messageParameter.ToInt32() : Answer;
@@ -44,6 +46,7 @@ namespace Talnezo.Xeneth.Tests
 			camera.StartCapture();
 			Assert.Equal(2222, CameraTests.Grab(camera)[0]);
 			Assert.Equal(2222, Marshal.ReadInt16(camera.GetFilterFrame()));
+			Assert.Equal(DllImports.XC_HandleToCamera(camera.XCHANDLE), second.Camera);
 			camera.PriImageFilter(secondId, 5);
 			Assert.Equal(1111, CameraTests.Grab(camera)[0]);
 

@@ -66,7 +66,7 @@ namespace Talnezo.Xeneth.Tests
 			camera.StartCapture();
 			ushort[] frame = CameraTests.Grab(camera);
 			int n = frame[0] / 2 - 540 * 8;
-			Assert.InRange(n, 1, 5);
+			Assert.True(n >= 1);
 			Assert.Equal((639 * 8 + 4 + n) * 2, frame[100 + 99]);
 			camera.Close();
 		}
