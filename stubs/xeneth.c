@@ -122,6 +122,12 @@ static unsigned gray8(const Session *s, unsigned v)
 {
 	return v >= maxValue(s) ? 255 : v * 255 / maxValue(s);
 }
+static void removeFilter(Session *s, int i)
+{
+	free(s->filters[i]);
+	memmove(&s->filters[i], &s->filters[i + 1], (s->filterCount - i - 1) * sizeof s->filters[0]);
+	s->filterCount--;
+}
 /* #endregion */
 
 /* #region Cameras */
@@ -161,18 +167,17 @@ unsigned XC_OpenCamera(const char *name, XStatusCallback callback, void *user)
 
 unsigned XC_CloseCamera(unsigned handle)
 {
+	Session *s = find(handle);
+	if (!s)
+		return InvalidHandle;
 	for (size_t i = 0; i < sizeof sessions / sizeof sessions[0]; i++)
-		if (handle && sessions[i] && sessions[i]->handle == handle)
-		{
-			Session *s = sessions[i];
-			for (int f = 0; f < s->filterCount; f++)
-				free(s->filters[f]);
-			free(s->last);
-			free(s);
+		if (sessions[i] == s)
 			sessions[i] = NULL;
-			return Ok;
-		}
-	return InvalidHandle;
+	while (s->filterCount)
+		removeFilter(s, 0);
+	free(s->last);
+	free(s);
+	return Ok;
 }
 
 unsigned char XC_IsInitialised(unsigned handle) { return find(handle) != NULL; }
@@ -240,13 +245,6 @@ unsigned XC_GetFrameCount(unsigned handle)
 {
 	Session *s = find(handle);
 	return s && s->capturing ? (unsigned)(made(s) - s->read) : 0;
-}
-
-static void removeFilter(Session *s, int i)
-{
-	free(s->filters[i]);
-	memmove(&s->filters[i], &s->filters[i + 1], (s->filterCount - i - 1) * sizeof s->filters[0]);
-	s->filterCount--;
 }
 
 /* Passes the newest frame through the running filters in priority order; 0 when one drops it. */
