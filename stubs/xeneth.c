@@ -967,14 +967,6 @@ static const struct Property discoveryProperties[] = {
 };
 #define DISCOVERY_PROPERTIES (int)(sizeof discoveryProperties / sizeof discoveryProperties[0])
 
-/* Replaces a string that .NET passed by reference: the old one is freed, and .NET frees the new one. */
-static int give(char **destination, const char *text)
-{
-	free(*destination);
-	*destination = strdup(text);
-	return Ok;
-}
-
 static int findDiscoveryProperty(const char *name) { return findIn(discoveryProperties, DISCOVERY_PROPERTIES, name); }
 
 static int discoveryValue(int p)
@@ -984,15 +976,21 @@ static int discoveryValue(int p)
 
 unsigned XCD_GetPropertyCount(void) { return DISCOVERY_PROPERTIES; }
 
-int XCD_GetPropertyName(unsigned index, char **name, unsigned maximumLength)
+int XCD_GetPropertyName(unsigned index, char *name, unsigned maximumLength)
 {
-	return index < DISCOVERY_PROPERTIES ? give(name, discoveryProperties[index].name) : NotFound;
+	if (index >= DISCOVERY_PROPERTIES)
+		return NotFound;
+	put(name, maximumLength, discoveryProperties[index].name);
+	return Ok;
 }
 
-int XCD_GetPropertyCategory(const char *name, char **category, unsigned maximumLength)
+int XCD_GetPropertyCategory(const char *name, char *category, unsigned maximumLength)
 {
 	int p = findDiscoveryProperty(name);
-	return p < 0 ? NotFound : give(category, discoveryProperties[p].category);
+	if (p < 0)
+		return NotFound;
+	put(category, maximumLength, discoveryProperties[p].category);
+	return Ok;
 }
 
 int XCD_GetPropertyType(const char *name, unsigned *type)
@@ -1013,14 +1011,15 @@ int XCD_GetPropertyValueL(const char *name, int *value)
 	return Ok;
 }
 
-int XCD_GetPropertyValue(const char *name, char **value, unsigned maximumLength)
+int XCD_GetPropertyValue(const char *name, char *value, unsigned maximumLength)
 {
 	char text[16];
 	int p = findDiscoveryProperty(name);
 	if (p < 0)
 		return NotFound;
 	snprintf(text, sizeof text, "%d", discoveryValue(p));
-	return give(value, text);
+	put(value, maximumLength, text);
+	return Ok;
 }
 
 int XCD_SetPropertyValueL(const char *name, int value)
@@ -1045,13 +1044,12 @@ int XCD_SetPropertyValue(const char *name, const char *value, unsigned length)
 	return XCD_SetPropertyValueL(name, (int)number);
 }
 
-int XCD_GetPropertyRange(const char *name, char **range, int maximumLength)
+int XCD_GetPropertyRange(const char *name, char *range, int maximumLength)
 {
-	char text[32];
 	int p = findDiscoveryProperty(name);
 	if (p < 0)
 		return NotFound;
-	snprintf(text, sizeof text, "%g>%g", discoveryProperties[p].low, discoveryProperties[p].high);
-	return give(range, text);
+	snprintf(range, maximumLength, "%g>%g", discoveryProperties[p].low, discoveryProperties[p].high);
+	return Ok;
 }
 /* #endregion */

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace Talnezo.Xeneth
 {
@@ -141,7 +142,9 @@ namespace Talnezo.Xeneth
 		/// </summary>
 		public static void GetPropertyName(uint idx, ref string propertyName)
 		{
-			HandleErrorValue(DllImports.XCD_GetPropertyName(idx, ref propertyName, 1024));
+			StringBuilder sb = new StringBuilder(1024);
+			HandleErrorValue(DllImports.XCD_GetPropertyName(idx, sb, 1024));
+			propertyName = sb.ToString();
 		}
 
 		/// <summary>
@@ -149,7 +152,9 @@ namespace Talnezo.Xeneth
 		/// </summary>
 		public static void GetPropertyCategory(string propertyName, ref string propertyCategory)
 		{
-			HandleErrorValue(DllImports.XCD_GetPropertyCategory(propertyName, ref propertyCategory, 1024));
+			StringBuilder sb = new StringBuilder(1024);
+			HandleErrorValue(DllImports.XCD_GetPropertyCategory(propertyName, sb, 1024));
+			propertyCategory = sb.ToString();
 		}
 
 		/// <summary>
@@ -165,7 +170,9 @@ namespace Talnezo.Xeneth
 		/// </summary>
 		public static void GetPropertyValue(string propertyName, ref string propertyValue)
 		{
-			HandleErrorValue(DllImports.XCD_GetPropertyValue(propertyName, ref propertyValue, 1024));
+			StringBuilder sb = new StringBuilder(1024);
+			HandleErrorValue(DllImports.XCD_GetPropertyValue(propertyName, sb, 1024));
+			propertyValue = sb.ToString();
 		}
 
 		/// <summary>
@@ -197,7 +204,9 @@ namespace Talnezo.Xeneth
 		/// </summary>
 		public static void GetPropertyRange(string propertyName, ref string propertyRange)
 		{
-			HandleErrorValue(DllImports.XCD_GetPropertyRange(propertyName, ref propertyRange, 1024));
+			StringBuilder sb = new StringBuilder(1024);
+			HandleErrorValue(DllImports.XCD_GetPropertyRange(propertyName, sb, 1024));
+			propertyRange = sb.ToString();
 		}
 		#endregion
 	}

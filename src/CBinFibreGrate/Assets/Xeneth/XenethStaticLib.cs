@@ -249,16 +249,16 @@ namespace Talnezo.Xeneth
 		public static extern UInt32 XCD_GetPropertyCount();
 
 		[ DllImport( DLLNAME, EntryPoint = "XCD_GetPropertyName" )  ]
-		public static extern XErrorCodes XCD_GetPropertyName(UInt32 idx, ref string propertyName, UInt32 maxLength);
+		public static extern XErrorCodes XCD_GetPropertyName(UInt32 idx, StringBuilder propertyName, UInt32 maxLength);
 
 		[ DllImport( DLLNAME, EntryPoint = "XCD_GetPropertyCategory" )  ]
-		public static extern XErrorCodes XCD_GetPropertyCategory(string propertyName, ref string propertyCategory, UInt32 maxLength);
+		public static extern XErrorCodes XCD_GetPropertyCategory(string propertyName, StringBuilder propertyCategory, UInt32 maxLength);
 		
 		[ DllImport( DLLNAME, EntryPoint = "XCD_GetPropertyType" )  ]
 		public static extern XErrorCodes XCD_GetPropertyType(string propertyName, ref XPropType propertyType);
 
 		[ DllImport( DLLNAME, EntryPoint = "XCD_GetPropertyValue" )  ]
-		public static extern XErrorCodes XCD_GetPropertyValue(string propertyName, ref string value, UInt32 maxLength);
+		public static extern XErrorCodes XCD_GetPropertyValue(string propertyName, StringBuilder value, UInt32 maxLength);
 
 		[ DllImport( DLLNAME, EntryPoint = "XCD_GetPropertyValueL" )  ]
 		public static extern XErrorCodes XCD_GetPropertyValueL(string propertyName, ref Int32 value);
@@ -270,6 +270,6 @@ namespace Talnezo.Xeneth
 		public static extern XErrorCodes XCD_SetPropertyValueL(string propertyName, Int32 value);
 
 		[DllImport(DLLNAME, EntryPoint = "XCD_GetPropertyRange")]
-		public static extern XErrorCodes XCD_GetPropertyRange(string propertyName, ref string range, Int32 maxLength);
+		public static extern XErrorCodes XCD_GetPropertyRange(string propertyName, StringBuilder range, Int32 maxLength);
 	}
 }
