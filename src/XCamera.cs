@@ -920,8 +920,7 @@ namespace Talnezo.Xeneth
 		{
 			if (XCHANDLE == 0)
 				throw new InvalidHandleXenethException();
-			uint cap = (uint)value.Capacity;
-			UInt32 length = cap;
+			UInt32 length = (uint)value.Capacity;
 			HandleErrorValue(DllImports.XC_FLT_GetParameter(XCHANDLE, filterId, parm, value, ref length));
 			value.Length = (int)length;
 		}

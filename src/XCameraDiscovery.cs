@@ -114,7 +114,7 @@ namespace Talnezo.Xeneth
 				IntPtr.Zero,
 				ref deviceCount,
 				flags));
-			IntPtr devices = Marshal.AllocHGlobal((int)((ulong)deviceCount * (ulong)size));
+			IntPtr devices = Marshal.AllocHGlobal((int)deviceCount * size);
 			HandleErrorValue(DllImports.XCD_EnumerateDevices(
 				devices,
 				ref deviceCount,
@@ -122,7 +122,7 @@ namespace Talnezo.Xeneth
 			for (int i = 0; i < deviceCount; i++)
 			{
 				XDeviceInformation xdi = (XDeviceInformation)Marshal.PtrToStructure(
-					new IntPtr((Int64)devices + ((Int64)i * (Int64)size)),
+					new IntPtr((Int64)devices + i * size),
 					typeof(XDeviceInformation));
 				deviceInformation.Add(xdi);
 			}

@@ -1,5 +1,4 @@
 using System;
-using Talnezo.Xeneth;
 
 namespace Talnezo.Xeneth
 {
