@@ -197,7 +197,7 @@ namespace Talnezo.Xeneth
 		public static extern XErrorCodes XC_GetPropertyBlob(UInt32 cameraHandle, string propertyName, StringBuilder propertyValue, UInt32 maximumLength);
 		
 		[ DllImport( DLLNAME, EntryPoint = "XC_QueueProperties" )  ]
-		public static extern XErrorCodes XC_QueueProperties(UInt32 cameraHandle, [MarshalAs(UnmanagedType.U1)] bool trueFalse);
+		public static extern XErrorCodes XC_QueueProperties(UInt32 cameraHandle, [MarshalAs(UnmanagedType.U1)] bool queue);
 		
 		/*
 			Frame footer
@@ -234,7 +234,7 @@ namespace Talnezo.Xeneth
 		public static extern XErrorCodes XC_FLT_TemperatureToADULin(UInt32 cameraHandle, UInt32 filterId, double temp, ref UInt32 adu);
 
 		[ DllImport( DLLNAME, EntryPoint = "XC_FLT_SendStream" )]
-		public static extern XErrorCodes XC_FLT_SendStream(UInt32 cameraHandle, UInt32 filterId, XFilterMessage msg, string p, int length);
+		public static extern XErrorCodes XC_FLT_SendStream(UInt32 cameraHandle, UInt32 filterId, XFilterMessage msg, string value, int length);
 		[ DllImport( DLLNAME, EntryPoint = "XC_FLT_RecvStream" )]
 		public static extern XErrorCodes XC_FLT_RecvStream(UInt32 cameraHandle, UInt32 filterId, XFilterMessage msg, StringBuilder value, ref int length);
 		[ DllImport( DLLNAME, EntryPoint = "XC_FLT_SetParameter" )]

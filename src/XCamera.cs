@@ -755,11 +755,11 @@ namespace Talnezo.Xeneth
 			propertyValue = sb.ToString();
 		}
 
-		public void QueueProperties(Boolean trueFalse)
+		public void QueueProperties(Boolean queue)
 		{
 			if (XCHANDLE == 0)
 				throw new InvalidHandleXenethException();
-			HandleErrorValue(DllImports.XC_QueueProperties(XCHANDLE, trueFalse));
+			HandleErrorValue(DllImports.XC_QueueProperties(XCHANDLE, queue));
 		}
 
 		public UInt32 GetFrameFooterLength()
